@@ -1,0 +1,152 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.Net;
+using Newtonsoft.Json;
+
+namespace DSTransPlugin
+{
+    public class DeepSeekHelper
+    {
+        // 单例模式创建HttpClient实例
+        private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>
+        /// Never throws: any failure, including a non-success status, comes back as an error string
+        /// in place of a translation, so callers cannot tell an error from translated text.
+        /// </summary>
+        public static async Task<string> CallDeepSeekAPI(
+            DSMTOptions mTOptions,
+            string text,
+            string srcLangCode,
+            string trgLangCode)
+        {
+            // 设置TLS 1.2协议
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+            // The shared client's default headers are cleared and re-added on every call, so
+            // overlapping calls can send each other's Authorization header; only one call at a
+            // time keeps the key matched to its request.
+            try
+            {
+                // 清除之前设置的header
+                client.DefaultRequestHeaders.Clear();
+                
+                // 设置header
+                client.DefaultRequestHeaders.Add("Authorization", $"Bearer {mTOptions.SecureSettings.ApiKey}");
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
+
+                // 创建请求内容
+                string sys_prompt =
+                    @"你是一位资深翻译专家，请将我提供的文本翻译成<tgtLang>。如果有标签，请全部保留，不要添加未提供的标签。只回复译文本身，不要附加任何的说明或解释。";
+                
+                // A prompt of only whitespace counts as empty and keeps the built-in prompt; a
+                // null Prompt throws here and is returned as an error string.
+                if (!string.IsNullOrEmpty(mTOptions.GeneralSettings.Prompt.Trim()))
+                {
+                    sys_prompt = mTOptions.GeneralSettings.Prompt.Trim();
+                }
+                
+                // Only <tgtLang> is replaced, with the raw target code; a <srcLang> placeholder in
+                // a custom prompt is sent to the model as written.
+                sys_prompt = sys_prompt.Replace("<tgtLang>", trgLangCode);
+
+                // Temperature is fixed at 0.7 here; the Temperature setting is not read in this
+                // method.
+                var requestBody = new
+                {
+                    model = mTOptions.GeneralSettings.Model,
+                    messages = new[]
+                    {
+                        new { role = "system", content = sys_prompt },
+                        new { role = "user", content = text }
+                    },
+                    temperature = 0.7
+                };
+
+                // 序列化请求体
+                string jsonContent = JsonConvert.SerializeObject(requestBody);
+                var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
+
+                // 发送请求
+                var response = await client.PostAsync(mTOptions.GeneralSettings.Endpoint, content);
+
+                // 处理响应
+                if (response.IsSuccessStatusCode)
+                {
+                    string responseContent = await response.Content.ReadAsStringAsync();
+                    // A response with no Choices array deserializes with Choices null, so Count
+                    // throws and the catch returns an error string; an empty array returns the raw
+                    // response body instead.
+                    DeepSeekResponse resultModel =
+                        JsonConvert.DeserializeObject<DeepSeekResponse>(responseContent);
+
+                    // 提取响应中的文本
+                    if (resultModel != null && resultModel.Choices.Count > 0)
+                        return resultModel.Choices[0].Message.Content;
+                    else
+                        return responseContent;
+                }
+                else
+                {
+                    // Thrown only to reach the catch below, which turns it into the returned error
+                    // string.
+                    throw new Exception($"API请求失败: {response.StatusCode}");
+                }
+            }
+            catch (Exception ex)
+            {
+                return $"调用API时发生错误: {ex.Message}";
+            }
+        }
+    }
+
+    /// <summary>
+    /// DeepSeek API 响应对象
+    /// </summary>
+    public class DeepSeekResponse
+    {
+        /// <summary>
+        /// Properties bind by name, case-insensitively; SystemFingerprint only matches a key of the
+        /// same spelling, not a snake_case one.
+        /// </summary>
+        public string Id { get; set; }
+        public string Object { get; set; }
+        public long Created { get; set; }
+        public string Model { get; set; }
+        public List<Choice> Choices { get; set; }
+        public Usage Usage { get; set; }
+        public string SystemFingerprint { get; set; }
+
+        public override string ToString()
+        {
+            return $"DeepSeekResponse(Id={Id}, Object={Object}, Created={Created}, Model={Model}, Choices={string.Join(", ", Choices)}, Usage={Usage}, SystemFingerprint={SystemFingerprint})";
+        }
+    }
+
+    public class Choice
+    {
+        public int Index { get; set; }
+        public Message Message { get; set; }
+
+        public override string ToString()
+        {
+            return $"Choice(Index={Index}, Message={Message})";
+        }
+    }
+
+    public class Message
+    {
+        public string Role { get; set; }
+        public string Content { get; set; }
+    }
+
+    public class Usage
+    {
+        public int PromptTokens { get; set; }
+        public int CompletionTokens { get; set; }
+        public int TotalTokens { get; set; }
+    }
+}
