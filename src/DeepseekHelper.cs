@@ -10,12 +10,12 @@ namespace DSTransPlugin
 {
     public class DeepSeekHelper
     {
-        // 单例模式创建HttpClient实例
-        private static readonly HttpClient client = new HttpClient();
+        // 单例模式创建HttpClient实例; LLMMTService.RefreshHttpClient replaces it when the options change.
+        internal static HttpClient client = new HttpClient();
 
         /// <summary>
-        /// Never throws: any failure, including a non-success status, comes back as an error string
-        /// in place of a translation, so callers cannot tell an error from translated text.
+        /// Any failure, including a non-success status or a reply with no choices, is thrown with its
+        /// message, so it never stands in for a translation.
         /// </summary>
         public static async Task<string> CallDeepSeekAPI(
             DSMTOptions mTOptions,
@@ -43,18 +43,15 @@ namespace DSTransPlugin
                     @"你是一位资深翻译专家，请将我提供的文本翻译成<tgtLang>。如果有标签，请全部保留，不要添加未提供的标签。只回复译文本身，不要附加任何的说明或解释。";
                 
                 // A prompt of only whitespace counts as empty and keeps the built-in prompt; a
-                // null Prompt throws here and is returned as an error string.
+                // null Prompt throws here.
                 if (!string.IsNullOrEmpty(mTOptions.GeneralSettings.Prompt.Trim()))
                 {
                     sys_prompt = mTOptions.GeneralSettings.Prompt.Trim();
                 }
                 
-                // Only <tgtLang> is replaced, with the raw target code; a <srcLang> placeholder in
-                // a custom prompt is sent to the model as written.
-                sys_prompt = sys_prompt.Replace("<tgtLang>", trgLangCode);
+                // The placeholders are replaced with the raw language codes.
+                sys_prompt = sys_prompt.Replace("<srcLang>", srcLangCode).Replace("<tgtLang>", trgLangCode);
 
-                // Temperature is fixed at 0.7 here; the Temperature setting is not read in this
-                // method.
                 var requestBody = new
                 {
                     model = mTOptions.GeneralSettings.Model,
@@ -63,7 +60,7 @@ namespace DSTransPlugin
                         new { role = "system", content = sys_prompt },
                         new { role = "user", content = text }
                     },
-                    temperature = 0.7
+                    temperature = mTOptions.GeneralSettings.Temperature
                 };
 
                 // 序列化请求体
@@ -77,28 +74,23 @@ namespace DSTransPlugin
                 if (response.IsSuccessStatusCode)
                 {
                     string responseContent = await response.Content.ReadAsStringAsync();
-                    // A response with no Choices array deserializes with Choices null, so Count
-                    // throws and the catch returns an error string; an empty array returns the raw
-                    // response body instead.
                     DeepSeekResponse resultModel =
                         JsonConvert.DeserializeObject<DeepSeekResponse>(responseContent);
 
                     // 提取响应中的文本
-                    if (resultModel != null && resultModel.Choices.Count > 0)
+                    if (resultModel?.Choices?.Count > 0)
                         return resultModel.Choices[0].Message.Content;
                     else
-                        return responseContent;
+                        throw new Exception($"API返回中没有译文: {responseContent}");
                 }
                 else
                 {
-                    // Thrown only to reach the catch below, which turns it into the returned error
-                    // string.
-                    throw new Exception($"API请求失败: {response.StatusCode}");
+                    throw new Exception($"API请求失败: {(int)response.StatusCode} {response.StatusCode}");
                 }
             }
             catch (Exception ex)
             {
-                return $"调用API时发生错误: {ex.Message}";
+                throw new Exception($"调用API时发生错误: {ex.Message}", ex);
             }
         }
     }
