@@ -63,10 +63,10 @@ public class DSMTGeneralSettings
 	public double RequestSmoothness = 0.5;
 
 	/// <summary>
-	/// Passed to RetryHelper as its timeout when the custom request limit is on; FailedTimeoutSec
-	/// is not read in the code shown.
+	/// Passed to RetryHelper as its timeout, in milliseconds, when the custom request limit is on;
+	/// FailedTimeoutSec is the HTTP client's timeout.
 	/// </summary>
-	public int FailedTimeoutMs = 60;
+	public int FailedTimeoutMs = 60000;
 
 	public int FailedTimeoutSec = 60;
 

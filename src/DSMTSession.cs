@@ -37,8 +37,8 @@ namespace DSTransPlugin
         }
 
         /// <summary>
-        /// Sends the text through the service; any exception comes back as the result's Exception
-        /// rather than being thrown to the host.
+        /// Sends the text through the service, by way of the retry helper and the limiter; any
+        /// exception comes back as the result's Exception rather than being thrown to the host.
         /// </summary>
         public TranslationResult TranslateCorrectSegment(Segment segm, Segment tmSource, Segment tmTarget)
         {
@@ -46,11 +46,13 @@ namespace DSTransPlugin
             try
             {
                 string sourceText = convertSegment2String(segm);
-                string translatedText = mtService.TranslateText(options, sourceText, srcLangCode, trgLangCode, null, null);
+                string translatedText = retryHelper.Execute(() => rateLimitHelper.Execute(() => mtService.TranslateText(options, sourceText, srcLangCode, trgLangCode, null, null)));
                 translationResult.Translation = convertString2Segment(segm, translatedText);
+                logRequest(1, null);
             }
             catch (Exception ex)
             {
+                logRequest(1, ex.Message);
                 translationResult.Exception = new MTException(ex.Message, ex.Message, ex);
             }
             return translationResult;
@@ -69,18 +71,20 @@ namespace DSTransPlugin
                 {
                     List<string> sourceTexts = segs.Select(s => convertSegment2String(s)).ToList();
                     int ind = 0;
-                    foreach (string trans_text in mtService.BatchTranslateText(options, sourceTexts, srcLangCode, trgLangCode, null, null))
+                    foreach (string trans_text in retryHelper.Execute(() => rateLimitHelper.Execute(() => mtService.BatchTranslateText(options, sourceTexts, srcLangCode, trgLangCode, null, null))))
                     {
                         results[ind] = new TranslationResult();
                         results[ind].Translation = convertString2Segment(segs[ind], trans_text);
                         ind++;
                     }
+                    logRequest(segs.Length, null);
                 }
                 catch (Exception ex)
                 {
                     // On failure every segment gets the error, including ones already translated
                     // before the exception.
                     scope.WriteLog(ex.Message);
+                    logRequest(segs.Length, ex.Message);
                     for (int i = 0; i < results.Length; i++)
                     {
                         if (results[i] == null)
@@ -151,6 +155,14 @@ namespace DSTransPlugin
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// One line a request, when logging is on: the language pair, the segment count and any error.
+        /// </summary>
+        private void logRequest(int segmentCount, string error)
+        {
+            loggingHelper?.Log($"{srcLangCode} -> {trgLangCode}, {segmentCount} segment(s)" + (error == null ? "" : $", error: {error}"));
         }
         
         public void StoreTranslation(TranslationUnit transunit)
