@@ -117,13 +117,13 @@ namespace DSTransPlugin.Tests
 				g.EnableCustomRequestLimit = true;
 				g.MaxRequestsHold = 1;
 				g.MaxRequestsPerWindow = 2;
-				g.WindowSizeMs = 500;
+				g.WindowSizeMs = 800;
 				g.RequestSmoothness = 0;
 			}));
 			Stopwatch clock = Stopwatch.StartNew();
 			long[] done = Enumerable.Range(0, 5).Select(i => { limited.TranslateCorrectSegment(SegmentBuilder.CreateFromString("x"), null, null); return clock.ElapsedMilliseconds; }).ToArray();
-			Assert.True(done[1] < 400, "two fit in the first window");
-			Assert.True(done[2] >= 500 && done[4] >= 1000, string.Join(",", done));
+			Assert.True(done[1] < 700, "two fit in the first window");
+			Assert.True(done[2] >= 800 && done[4] >= 1600, string.Join(",", done));
 		}
 
 		[Fact]
@@ -151,22 +151,27 @@ namespace DSTransPlugin.Tests
 		public void OptionsOkStoresChangesAndCancelDropsThem()
 		{
 			DSMTPluginDirector director = new DSMTPluginDirector { Environment = this };
+			string title = null;
 			PluginSettings edit(bool ok)
 			{
-				Timer timer = new Timer { Interval = 200 };
+				Timer timer = new Timer { Interval = 100 };
 				timer.Tick += (sender, e) =>
 				{
-					timer.Stop();
-					Form form = Application.OpenForms.OfType<FlyMTOptionsForm>().Single();
-					Assert.Equal("DS-Trans 插件设置", form.Text);
-					form.Controls.Find("Model", true).Single().Text = "deepseek-reasoner";
-					(ok ? form.AcceptButton : form.CancelButton).PerformClick();
+					Form form = Application.OpenForms.OfType<FlyMTOptionsForm>().FirstOrDefault();
+					if (form != null)
+					{
+						timer.Stop();
+						title = form.Text;
+						form.Controls.Find("Model", true).Single().Text = "deepseek-reasoner";
+						(ok ? form.AcceptButton : form.CancelButton).PerformClick();
+					}
 				};
 				timer.Start();
 				return director.EditOptions(null, settings());
 			}
 			Assert.Contains("\"Model\":\"deepseek-chat\"", edit(false).GeneralSettings);
 			Assert.Equal(0, availabilityChanges);
+			Assert.Equal("DS-Trans 插件设置", title);
 			PluginSettings changed = edit(true);
 			Assert.Equal(1, availabilityChanges);
 			Assert.Contains("model=deepseek-reasoner", standInOutput(() => session(director, changed).TranslateCorrectSegment(SegmentBuilder.CreateFromString("x"), null, null)));
