@@ -18,7 +18,7 @@ namespace DSTransPlugin
         /// message, so it never stands in for a translation.
         /// </summary>
         public static async Task<string> CallDeepSeekAPI(
-            DSMTOptions mTOptions,
+            DSMTOptions options,
             string text,
             string srcLangCode,
             string trgLangCode)
@@ -35,7 +35,7 @@ namespace DSTransPlugin
                 client.DefaultRequestHeaders.Clear();
                 
                 // 设置header
-                client.DefaultRequestHeaders.Add("Authorization", $"Bearer {mTOptions.SecureSettings.ApiKey}");
+                client.DefaultRequestHeaders.Add("Authorization", $"Bearer {options.SecureSettings.ApiKey}");
                 client.DefaultRequestHeaders.Add("Accept", "application/json");
 
                 // 创建请求内容
@@ -44,9 +44,9 @@ namespace DSTransPlugin
                 
                 // A prompt of only whitespace counts as empty and keeps the built-in prompt; a
                 // null Prompt throws here.
-                if (!string.IsNullOrEmpty(mTOptions.GeneralSettings.Prompt.Trim()))
+                if (!string.IsNullOrEmpty(options.GeneralSettings.Prompt.Trim()))
                 {
-                    sys_prompt = mTOptions.GeneralSettings.Prompt.Trim();
+                    sys_prompt = options.GeneralSettings.Prompt.Trim();
                 }
                 
                 // The placeholders are replaced with the raw language codes.
@@ -54,13 +54,13 @@ namespace DSTransPlugin
 
                 var requestBody = new
                 {
-                    model = mTOptions.GeneralSettings.Model,
+                    model = options.GeneralSettings.Model,
                     messages = new[]
                     {
                         new { role = "system", content = sys_prompt },
                         new { role = "user", content = text }
                     },
-                    temperature = mTOptions.GeneralSettings.Temperature
+                    temperature = options.GeneralSettings.Temperature
                 };
 
                 // 序列化请求体
@@ -68,7 +68,7 @@ namespace DSTransPlugin
                 var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
                 // 发送请求
-                var response = await client.PostAsync(mTOptions.GeneralSettings.Endpoint, content);
+                var response = await client.PostAsync(options.GeneralSettings.Endpoint, content);
 
                 // 处理响应
                 if (response.IsSuccessStatusCode)
