@@ -60,7 +60,7 @@ namespace DSTransPlugin
 		/// Each read opens the embedded resource and builds a new Image; the caller owns it and
 		/// should dispose it.
 		/// </summary>
-		public override System.Drawing.Image SmallIcon => System.Drawing.Image.FromStream(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("DSTransPlugin.Icon.bmp"));
+		public override Image SmallIcon => Image.FromStream(Assembly.GetExecutingAssembly().GetManifestResourceStream("DSTransPlugin.Icon.bmp"));
 
 		public override bool SupportsFuzzyCorrection => false;
 

@@ -40,7 +40,7 @@ public class DSMTGeneralSettings
 	/// Base folder under the user's roaming AppData; the log goes in its Log subfolder and batch
 	/// logs are created from it.
 	/// </summary>
-	public string DataDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "MemoQ", "Plugins", "DSTransPlugin");
+	public string DataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MemoQ", "Plugins", "DSTransPlugin");
 
 	public bool InsertRequiredTagsToEnd = true;
 
