@@ -17,7 +17,7 @@ namespace DSTransPlugin
 
         private DSMTOptions options;
 
-        private LoggingHelper? loggingHelper = null;
+        private LoggingHelper loggingHelper;
 
         override public string PluginID => PluginId;
 
