@@ -139,8 +139,7 @@ namespace DSTransPlugin
             {
                 SegmentBuilder sb = new SegmentBuilder();
                 sb.AppendSegment(result);
-                InlineTag[] iTags = originalSegment.ITags;
-                foreach (InlineTag iTag in iTags)
+                foreach (InlineTag iTag in originalSegment.ITags)
                 {
                     sb.AppendInlineTag(iTag);
                 }
