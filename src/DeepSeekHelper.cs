@@ -26,17 +26,16 @@ namespace DSTransPlugin
             // 设置TLS 1.2协议
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-            // The shared client's default headers are cleared and re-added on every call, so
-            // overlapping calls can send each other's Authorization header; only one call at a
-            // time keeps the key matched to its request.
+            // The headers go on this call's own request, not on the shared client, so calls that
+            // overlap keep their own Authorization header.
             try
             {
-                // 清除之前设置的header
-                client.DefaultRequestHeaders.Clear();
+                // 每次调用创建自己的请求
+                using var request = new HttpRequestMessage(HttpMethod.Post, options.GeneralSettings.Endpoint);
                 
                 // 设置header
-                client.DefaultRequestHeaders.Add("Authorization", $"Bearer {options.SecureSettings.ApiKey}");
-                client.DefaultRequestHeaders.Add("Accept", "application/json");
+                request.Headers.Add("Authorization", $"Bearer {options.SecureSettings.ApiKey}");
+                request.Headers.Add("Accept", "application/json");
 
                 // 创建请求内容
                 string sys_prompt =
@@ -65,10 +64,10 @@ namespace DSTransPlugin
 
                 // 序列化请求体
                 string jsonContent = JsonConvert.SerializeObject(requestBody);
-                var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
+                request.Content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
 
                 // 发送请求
-                var response = await client.PostAsync(options.GeneralSettings.Endpoint, content);
+                using var response = await client.SendAsync(request);
 
                 // 处理响应
                 if (response.IsSuccessStatusCode)

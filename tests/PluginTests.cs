@@ -76,6 +76,12 @@ namespace DSTransPlugin.Tests
 			Assert.Equal("HELLO WORLD", result.Translation.PlainText);
 			Assert.Contains("temperature=0.3", output);
 			Assert.Contains("从eng翻译成deu", output);
+
+			// Lookups that run at once each send their own key.
+			DSMTPluginDirector director = new DSMTPluginDirector();
+			ISession[] sessions = new[] { "test-key", "" }.Select(key => session(director, settings(g => { g.EnableCustomRequestLimit = true; g.MaxRequestsPerWindow = 100; g.RequestSmoothness = 0; g.NumberOfRetries = 0; }, key))).ToArray();
+			TranslationResult[] results = Enumerable.Range(0, 40).AsParallel().AsOrdered().WithDegreeOfParallelism(8).Select(i => sessions[i % 2].TranslateCorrectSegment(SegmentBuilder.CreateFromString("x"), null, null)).ToArray();
+			Assert.All(Enumerable.Range(0, 40), i => Assert.Equal(i % 2 == 1, results[i].Exception != null));
 		}
 
 		[Fact]
